@@ -24,7 +24,7 @@ namespace deTOCicate
             {
                 String[] split = line.Split('|');
                 String fileName = regexPattern + split[0];
-                string outputPath = Path.GetFullPath(dumpDirectory + "\\" + fileName);
+                string outputPath = Path.GetFullPath(Path.Combine(dumpDirectory, fileName));
                 // Names from the table may hold ".." or rooted paths; GetFullPath resolves them
                 // first, so only entries landing inside the dump folder are written.
                 if (!outputPath.StartsWith(dumpRoot, StringComparison.OrdinalIgnoreCase))
