@@ -11,7 +11,7 @@ namespace deTOCicate
             // Drops the last four characters, assumed to be a dot and a three-letter extension, so
             // "game.toc" pairs with "game.dat".
             string dataFile = args[0].Substring(0, args[0].Length - 4) + ".dat";
-            BinaryReader br = new BinaryReader(new FileStream(dataFile, FileMode.Open));
+            BinaryReader br = new BinaryReader(new FileStream(dataFile, FileMode.Open, FileAccess.Read));
             String line;
             string regexPattern = Path.GetFileNameWithoutExtension(args[0]) + "_";
             string dumpDirectory = "dump";
