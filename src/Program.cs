@@ -13,7 +13,7 @@ namespace deTOCicate
             string dataFile = args[0].Substring(0, args[0].Length - 4) + ".dat";
             BinaryReader br = new BinaryReader(new FileStream(dataFile, FileMode.Open, FileAccess.Read));
             String line;
-            string regexPattern = Path.GetFileNameWithoutExtension(args[0]) + "_";
+            string fileNamePrefix = Path.GetFileNameWithoutExtension(args[0]) + "_";
             string dumpDirectory = "dump";
             Directory.CreateDirectory(dumpDirectory);
             // Trailing separators are trimmed and exactly one is added back, so "dump" and "dump\"
@@ -23,7 +23,7 @@ namespace deTOCicate
             while (line != null)
             {
                 String[] split = line.Split('|');
-                String fileName = regexPattern + split[0];
+                String fileName = fileNamePrefix + split[0];
                 string outputPath = Path.GetFullPath(Path.Combine(dumpDirectory, fileName));
                 // Names from the table may hold ".." or rooted paths; GetFullPath resolves them
                 // first, so only entries landing inside the dump folder are written.
